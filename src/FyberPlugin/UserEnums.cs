@@ -1,0 +1,55 @@
+namespace FyberPlugin {
+	/// <summary>
+	/// Each enum's integers follow declaration order. Note that other is first in UserEducation but
+	/// last in UserEthnicity and UserGender.
+	/// </summary>
+	public enum UserConnection {
+		wifi,
+		three_g
+	};
+
+	public enum UserEducation {
+		other,
+		none,
+		high_school,
+		in_college,
+		some_college,
+		associates,
+		bachelors,
+		masters,
+		doctorate
+	};
+
+	public enum UserEthnicity {
+		asian,
+		black,
+		hispanic,
+		indian,
+		middle_eastern,
+		native_american,
+		pacific_islander,
+		white,
+		other
+	};
+
+	public enum UserGender {
+		male,
+		female,
+		other
+	};
+
+	public enum UserMaritalStatus {
+		single,
+		relationship,
+		married,
+		divorced,
+		engaged
+	};
+
+	public enum UserSexualOrientation {
+		straight,
+		bisexual,
+		gay,
+		unknown
+	};
+}
