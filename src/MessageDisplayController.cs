@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
 using System;
+using System.Globalization;
 
 public class MessageDisplayController : MonoBehaviour
 {
@@ -50,7 +51,7 @@ public class MessageDisplayController : MonoBehaviour
 
     Coroutine previousMessage = null;
 
-    private static int INDEX_OF_FINAL_DIALOGUE = 3;
+    public static int INDEX_OF_FINAL_DIALOGUE = 3;
     private static int MAX_NUM_NODES = 174;
 
     private List<string> playerResponseChoices = new List<string>();
@@ -290,12 +291,14 @@ public class MessageDisplayController : MonoBehaviour
         {
             msgReceivedClone = Instantiate(msgReceivedPrefab) as Image;
             msgReceivedClone.transform.SetParent(messageDisplayPanel.transform, false);
+            msgReceivedClone.color = _MessageViewer.messageRecievedColor;
             _MessageViewer.displayConversationText(msgReceivedClone, messageText);
         }
         else
         {
             msgSentClone = Instantiate(msgSentPrefab) as Image;
             msgSentClone.transform.SetParent(messageDisplayPanel.transform, false);
+            msgSentClone.color = _MessageViewer.messageSentColor;
             _MessageViewer.displayConversationText(msgSentClone, messageText);
         }
     }
@@ -404,11 +407,10 @@ public class MessageDisplayController : MonoBehaviour
         Debug.Log("ENDED_________");
 
         isCatchingConvoUp = false;
-        // The saved settings are read back as strings with float.Parse, so they depend on how the
-        // current culture formats decimals.
-        typingSpeed = float.Parse(PlayerPrefs.GetString("TypingSpeed", DEFAULT_TYPING_SPEED+ string.Empty));
-        Audio_BackgroundSounds.volume = float.Parse(PlayerPrefs.GetString("BG_Volume", "0.5"));
-        Audio_SoundEffects.volume = float.Parse(PlayerPrefs.GetString("SE_Volume", "0.5"));
+        // The saved settings are read back in the invariant culture, as SetTypingSpeed stores them.
+        typingSpeed = float.Parse(PlayerPrefs.GetString("TypingSpeed", "0.075"), CultureInfo.InvariantCulture);
+        Audio_BackgroundSounds.volume = float.Parse(PlayerPrefs.GetString("BG_Volume", "0.5"), CultureInfo.InvariantCulture);
+        Audio_SoundEffects.volume = float.Parse(PlayerPrefs.GetString("SE_Volume", "0.5"), CultureInfo.InvariantCulture);
         
         if(DEBUG_SKIP_DIALOGUE){
           typingSpeed = 0;
@@ -428,9 +430,8 @@ public class MessageDisplayController : MonoBehaviour
 
     private void RefreshSavedConvos()
     {
-        // This clears dialogues 0 through INDEX_OF_FINAL_DIALOGUE-1 and nodes 0 through 173. Keys
-        // for dialogue INDEX_OF_FINAL_DIALOGUE itself are not part of this loop.
-        for (int i = 0; i < INDEX_OF_FINAL_DIALOGUE; i++)
+        // This clears dialogues 0 through INDEX_OF_FINAL_DIALOGUE and nodes 0 through 173.
+        for (int i = 0; i <= INDEX_OF_FINAL_DIALOGUE; i++)
         { //Chapter index
             for (int j = 0; j < MAX_NUM_NODES; j++)
             { //Node index
@@ -700,23 +701,27 @@ public class MessageDisplayController : MonoBehaviour
     }
 
 
-    public void EndNPCWaitTime()
+    public void EndNPCWaitTime(bool showAd)
     {
-        PlayerPrefs.SetInt("Ad_Opportunites_Reached", PlayerPrefs.GetInt("Ad_Opportunites_Reached", 0) + 1);
-        if (PlayerPrefs.GetInt("removeAds", 0) != 1)
+        // Only the ad route shows an ad and counts it; both routes end the wait.
+        if (showAd)
         {
-            if (Heyzap.HZIncentivizedAd.IsAvailable())
+            PlayerPrefs.SetInt("Ad_Opportunites_Reached", PlayerPrefs.GetInt("Ad_Opportunites_Reached", 0) + 1);
+            if (PlayerPrefs.GetInt("removeAds", 0) != 1)
             {
-                Heyzap.HZIncentivizedAd.Show();
-            }
-            else
-            {
-                Heyzap.HZInterstitialAd.Show();
-            }
-            Heyzap.HZIncentivizedAd.Fetch();
+                if (Heyzap.HZIncentivizedAd.IsAvailable())
+                {
+                    Heyzap.HZIncentivizedAd.Show();
+                }
+                else
+                {
+                    Heyzap.HZInterstitialAd.Show();
+                }
+                Heyzap.HZIncentivizedAd.Fetch();
 
-            PlayerPrefs.SetInt("Ads_Watched", PlayerPrefs.GetInt("Ads_Watched", 0) + 1);
+                PlayerPrefs.SetInt("Ads_Watched", PlayerPrefs.GetInt("Ads_Watched", 0) + 1);
 
+            }
         }
         NPCReturnTime = DateTime.Now;
     }
@@ -920,13 +925,13 @@ public class MessageDisplayController : MonoBehaviour
         if (nodeType.Equals(DialoguerTextPhaseType.BranchedText))
         {
             playerResponseChoices = new List<string>(currentDialogguerNodeData.choices);
+            _MessageViewer.setResponseDisplayButtonDisplay(true);
             foreach (string choice in currentDialogguerNodeData.choices)
             {
                 AddPlayerResponse(choice);
             }
-            _MessageViewer.setResponseDisplayButtonDisplay(true);
         }
-        else if (nodeType.Equals(DialoguerTextPhaseType.SingleLine) && !isAwaitingTypedInput)
+        else if (nodeType.Equals(DialoguerTextPhaseType.Text) && !isAwaitingTypedInput)
         {
             Debug.Log("Reached non branch, auto continue...");
             Dialoguer.ContinueDialogue(0);
@@ -1256,12 +1261,12 @@ public class MessageDisplayController : MonoBehaviour
             nodeType = currentDialogguerNodeData.windowType;
             DisplayPlayerOptions();
         }
-        // During catch-up, this point is where the next saved answer gets replayed. SingleLine
+        // During catch-up, this point is where the next saved answer gets replayed. Text
         // nodes without typed input are skipped here, because DisplayPlayerOptions already moves
         // them on through ContinueDialogue(0).
         if (isCatchingConvoUp)
         {
-            if (!nodeType.Equals(DialoguerTextPhaseType.SingleLine) || isAwaitingTypedInput)
+            if (!nodeType.Equals(DialoguerTextPhaseType.Text) || isAwaitingTypedInput)
             {
                 // If messages are left over, a second display coroutine is started, and
                 // CatchUpConvo_AutomaticSelection still runs below. Both are running at once while

@@ -22,6 +22,7 @@ public class MessageViewer : MonoBehaviour {
 	[SerializeField] private Text MessageResponseButtonText;
 	[SerializeField] private InputField customInput;
 	private string customInputTypeWeAreAwaiting = string.Empty;
+	public Color messageSentColor, messageRecievedColor;
 
 	/// <summary>
 	/// Both cursors start at their defaults and move further negative as each bubble is placed. The
@@ -38,6 +39,9 @@ public class MessageViewer : MonoBehaviour {
 		Dialoguer.Initialize ();
 		isLoading = false;
 		isMessageResponsesDisplaying = false;
+		// The colours NS_SetMessageColor saved, white where nothing is saved.
+		messageSentColor = new Color(PlayerPrefs.GetFloat("MESSAGE_COLOR_SENT_R", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_SENT_G", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_SENT_B", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_SENT_A", 1));
+		messageRecievedColor = new Color(PlayerPrefs.GetFloat("MESSAGE_COLOR_RECEIVED_R", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_RECEIVED_G", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_RECEIVED_B", 1), PlayerPrefs.GetFloat("MESSAGE_COLOR_RECEIVED_A", 1));
 	}
 
 	public float getMessageY() {

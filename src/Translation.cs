@@ -88,11 +88,10 @@ public static class Translation{
             Debug.Log ("Dialoguer ID: " + i + " Highest node index: " + PlayerPrefs.GetInt ("HighestIndexOfDialoguerID:" + i, 0));
         }
         Debug.Log ("Node data found:");
-        // Unlike the export, this starts at dialogue 1 and uses exclusive bounds, so the highest
-        // node and response 6 are not printed.
-        for (int i = 1; i <= MessageDisplayController.INDEX_OF_FINAL_DIALOGUE; i++) {
-            for (int x = 0; x < PlayerPrefs.GetInt ("HighestIndexOfDialoguerID:" + i, 0); x++) {
-                for (int y = -1; y < 6; y++) {
+        // The same bounds as the export: every dialogue, node and response saved is printed.
+        for (int i = 0; i <= MessageDisplayController.INDEX_OF_FINAL_DIALOGUE; i++) {
+            for (int x = 0; x <= PlayerPrefs.GetInt ("HighestIndexOfDialoguerID:" + i, 0); x++) {
+                for (int y = -1; y <= 6; y++) {
                     string key = i + "-" + x+":"+y;
                     string val = PlayerPrefs.GetString (key, "NULL");
                     if (val.Equals ("NULL")) {

@@ -10,7 +10,7 @@ public class UI_AnimatorFromFolder : MonoBehaviour {
 
 	void Start () {
 		// Loads everything under the Resources folder "Cover animation/". Only Sprite objects are
-		// appended to the list, in the order Resources returns them.
+		// appended to the list, then ordered by the number in their names.
 		Object[] imgs = Resources.LoadAll ("Cover animation/");
 		for(int i = 0; i < imgs.Length; i++) {
 			if(imgs[i].GetType ().ToString ().Equals ("UnityEngine.Sprite")){
@@ -23,6 +23,17 @@ public class UI_AnimatorFromFolder : MonoBehaviour {
 	}
 
 	void SortSpritesNumeric() {
+		images.Sort((a, b) => NumberIn(a.name).CompareTo(NumberIn(b.name)));
+	}
+
+	static int NumberIn(string name) {
+		int number = 0;
+		foreach (char c in name) {
+			if (char.IsDigit(c)) {
+				number = number * 10 + (c - '0');
+			}
+		}
+		return number;
 	}
 	
 	void OnEnable () {
