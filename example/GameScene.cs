@@ -290,9 +290,11 @@ public class GameScene {
 		return null;
 	}
 
+	/// A button's label: its child "Text", or its own text (a bubble's link).
 	public static string Label(Button button) {
 		Transform text = button.transform.FindChild("Text");
-		return text == null ? null : text.GetComponent<Text>().text;
+		Text label = text == null ? button.GetComponent<Text>() : text.GetComponent<Text>();
+		return label == null ? null : label.text;
 	}
 
 	bool Covered(Transform node) {

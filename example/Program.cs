@@ -65,7 +65,8 @@ public static class Program {
 		float number;
 		if (verb == "click") {
 			Button button = scene.Click(argument);
-			if (button != null && !button.interactable) Console.WriteLine("  (" + argument + " can't be pressed)");
+			if (button == null) Console.WriteLine("  (no button " + argument + " on screen)");
+			else if (!button.interactable || !button.enabled) Console.WriteLine("  (" + argument + " can't be pressed)");
 		} else if (verb == "type") {
 			if (!scene.Type(argument)) Console.WriteLine("  (no input field on screen)");
 		} else if (verb == "slide" && float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out number)) {

@@ -189,6 +189,9 @@ namespace UnityEngine
 			if (!more) { c.done = true; routines.Remove(c); return; }
 			c.wait = c.routine.Current;
 			c.frame = frames;
+			// Waiting coroutines resume in the order they began to wait.
+			routines.Remove(c);
+			routines.Add(c);
 			if (c.wait is WaitForSeconds w) c.until = now + w.seconds;
 		}
 
