@@ -6,12 +6,9 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class TranslationTests {
-	readonly List<string> logs = new List<string>();
-
+public class TranslationTests : PlayTest {
 	public TranslationTests() {
 		EngineLoop.Reset();
-		PlayerPrefs.Load(null);
 		Application.logMessageReceived += (text, stack, type) => logs.Add(type + ": " + text);
 	}
 
