@@ -51,18 +51,16 @@ public class GameScene {
 		Button response = Labelled("Response", prefabs, string.Empty);
 		response.onClick.AddListener(response.gameObject.AddComponent<reportPlayerResponse>().ProcessChoice);
 
-		Image fade = Add("Fade", root).AddComponent<Image>();
-		fade.color = new Color(0, 0, 0, 0);
 
 		GameObject gui = Add("GUI_Display", root);
 		controller = gui.AddComponent<MessageDisplayController>();
 		AudioSource background = gui.AddComponent<AudioSource>();
 		Add("SoundEffects", gui).AddComponent<AudioSource>();
-		Set(gui.AddComponent<Fading>(), "fadeOverlay", fade);
+		Set(gui.AddComponent<Fading>(), "fadeOverlay", Overlay("Fade", root));
 
 		GameObject viewerObject = Add("MessageViewer", root);
 		viewer = viewerObject.AddComponent<MessageViewer>();
-		Set(viewerObject.AddComponent<Fading>(), "fadeOverlay", fade);
+		Set(viewerObject.AddComponent<Fading>(), "fadeOverlay", Overlay("ViewerFade", root));
 
 		foreach (string name in DisplayNames) {
 			GameObject display = Add(name, root);
@@ -332,6 +330,13 @@ public class GameScene {
 		GameObject child = new GameObject(name);
 		child.transform.SetParent(parent.transform, false);
 		return child;
+	}
+
+	/// A black overlay, clear until a fade.
+	static Image Overlay(string name, GameObject parent) {
+		Image overlay = Add(name, parent).AddComponent<Image>();
+		overlay.color = new Color(0, 0, 0, 0);
+		return overlay;
 	}
 
 	GameObject Panel(string name, GameObject parent) {
