@@ -3,6 +3,14 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ProgressTests : PlayTest {
+	void PickChapter(string chapter) {
+		Run(1);
+		Click("Chapters");
+		Run(1);
+		Click(chapter);
+		Run(2);
+	}
+
 	[Fact]
 	public void TheLoadingScreenGivesWayToTheMenuAndTheSettingsAreReadBack() {
 		PlayerPrefs.SetString("TypingSpeed", "0.1");
@@ -56,11 +64,7 @@ public class ProgressTests : PlayTest {
 		PlayerPrefs.SetInt("Levels_Unlocked", 2);
 		PlayerPrefs.SetString("NAME", "Sam");
 		Load("DEBUG_SKIP_DIALOGUE");
-		Run(1);
-		Click("Chapters");
-		Run(1);
-		Click("Chapter 3");
-		Run(2);
+		PickChapter("Chapter 3");
 		Choose("Yes");
 		Run(1);
 		Assert.Equal(3, PlayerPrefs.GetInt("Levels_Unlocked"));
@@ -108,11 +112,7 @@ public class ProgressTests : PlayTest {
 		PlayerPrefs.SetInt("Levels_Unlocked", 3);
 		PlayerPrefs.SetString("3-0", "Friends");
 		Load("DEBUG_SKIP_DIALOGUE");
-		Run(1);
-		Click("Chapters");
-		Run(1);
-		Click("Chapter 2");
-		Run(2);
+		PickChapter("Chapter 2");
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("3-0"));
 		Choose("Your humour");
 		Choose("What photo?");
