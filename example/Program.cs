@@ -1,6 +1,7 @@
 // The start: plays the engine's part for the game. It loads the scene built in GameScene, runs
 // the frame loop in real time and takes a player's commands from standard input, one a line:
-//   click X   clicks the first shown button whose object name or label is X (choices by their text)
+//   click X   clicks the first shown button whose object name or label is X (choices and a
+//             bubble with a link by their text)
 //   type TEXT fills the input field on screen
 //   slide V   moves the slider on screen to V
 //   wait S    lets S seconds pass before the next command

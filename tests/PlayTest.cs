@@ -84,6 +84,15 @@ public abstract class PlayTest {
 		Run(1);
 	}
 
+	/// From the menu, picks a chapter on the chapter screen.
+	protected void PickChapter(string chapter) {
+		Run(1);
+		Click("Chapters");
+		Run(1);
+		Click(chapter);
+		Run(2);
+	}
+
 	/// The NPC's wait, counted on the real clock, runs out.
 	protected void WaitRunsOut() {
 		Field(scene.controller, "NPCReturnTime", DateTime.Now.AddSeconds(-1));

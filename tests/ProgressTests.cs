@@ -3,14 +3,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ProgressTests : PlayTest {
-	void PickChapter(string chapter) {
-		Run(1);
-		Click("Chapters");
-		Run(1);
-		Click(chapter);
-		Run(2);
-	}
-
 	[Fact]
 	public void TheLoadingScreenGivesWayToTheMenuAndTheSettingsAreReadBack() {
 		PlayerPrefs.SetString("TypingSpeed", "0.1");
