@@ -151,6 +151,11 @@ public class MessageDisplayController : MonoBehaviour
         }
     }
 
+    void OnDisable()
+    {
+        Application.logMessageReceived -= HandleLog;
+    }
+
     /// <summary>
     /// Initialize the variables needed, and pull any of the saved variables for starting a conversation.
     /// </summary>
@@ -281,7 +286,7 @@ public class MessageDisplayController : MonoBehaviour
         int indexOfFirstAsterick = messageText.IndexOf("*");
         if (indexOfFirstAsterick != -1)
         {
-            int indexOfSecondAsterick = messageText.Substring(1).IndexOf("*");
+            int indexOfSecondAsterick = messageText.IndexOf("*", indexOfFirstAsterick + 1);
             if (indexOfSecondAsterick != -1)
             {
                 return;
@@ -367,6 +372,15 @@ public class MessageDisplayController : MonoBehaviour
                     {//its a personalinput question
                         Debug.Log("1a - 2b: It was a personal info question");
                         SaveCustomPersonalInput(DataFound, _MessageViewer.getCustomInputTypeWeAreAwaiting());
+                    }
+                    else if (DataFound.Equals("*No Response*"))
+                    { // A timed input that ran out, or hints that ran out, took branch 1.
+                        _MessageViewer.setCustomInputPromptDisplay(false, string.Empty);
+                        _MessageViewer.setResponseDisplayButtonDisplay(false);
+                        TimedInputDisplay.SetActive(false);
+                        isAwaitingTypedInput = false;
+                        isNPCCurrentlyBusy = false;
+                        Dialoguer.ContinueDialogue(1);
                     }
                     else
                     { //its a custom question
@@ -669,20 +683,27 @@ public class MessageDisplayController : MonoBehaviour
             if (DEBUG_SKIP_WAITING || DateTime.Now > NPCReturnTime)
             {
                 // If a timed typed-input window runs out, "*No Response*" is saved for this node
-                // and the dialogue follows branch 1. The asterisks mean DisplayMessage will never
-                // show this text during catch-up.
-                if (TimedInputDisplay.activeSelf)
+                // and, once this wait is cleared, the dialogue follows branch 1; the next node then
+                // shows its own options. The asterisks mean DisplayMessage will never show this text.
+                bool timedInputRanOut = TimedInputDisplay.activeSelf;
+                if (timedInputRanOut)
                 {
                     isAwaitingTypedInput = false;
                     CatchUpConvo_SaveResponse("*No Response*");
-                    Dialoguer.ContinueDialogue(1);
                 }
                 NPCBusyDisplay.SetActive(false);
                 TimedInputDisplay.SetActive(false);
                 _MessageViewer.setCustomInputPromptDisplay(false, string.Empty);
                 isNPCCurrentlyBusy = false;
                 willNPCBeBusy = false;
-                DisplayPlayerOptions();
+                if (timedInputRanOut)
+                {
+                    Dialoguer.ContinueDialogue(1);
+                }
+                else
+                {
+                    DisplayPlayerOptions();
+                }
                 Debug.Log("isAlready: " + isAlreadyDisplayingMessages);
                 // Once a wait ends during catch-up, message display is started again here, because
                 // CatchUpConvo_AutomaticSelection returned early while the NPC was busy.
@@ -724,6 +745,7 @@ public class MessageDisplayController : MonoBehaviour
             }
         }
         NPCReturnTime = DateTime.Now;
+        PlayerPrefs.SetString("NPC_Return_Time", NPCReturnTime.ToBinary().ToString());
     }
 
 
@@ -1045,9 +1067,9 @@ public class MessageDisplayController : MonoBehaviour
         String newString = textContainingReference.Substring(0, indexOfBegin) + dataFound + textContainingReference.Substring(indexOfEnd + 1);
 
         // Each pass replaces the first "{...}" only, so text with several references is handled
-        // one at a time through recursion.
-        if (newString.Contains("{")) { // We have more than 1 personal reference here
-            return replaceCustomPersonalInputText(newString);
+        // one at a time through recursion on the text after it; an inserted value is not parsed again.
+        if (textContainingReference.Substring(indexOfEnd + 1).Contains("{")) { // We have more than 1 personal reference here
+            return textContainingReference.Substring(0, indexOfBegin) + dataFound + replaceCustomPersonalInputText(textContainingReference.Substring(indexOfEnd + 1));
 
         }
 
@@ -1350,9 +1372,9 @@ public class MessageDisplayController : MonoBehaviour
 
     public void SaveCustomPersonalInput(string input, String inputType)
     {
-        // An empty personal answer is rejected unless questions are being skipped, and then it is
-        // replaced with a placeholder.
-        if (input.Length < 1 && !DEBUG_SKIP_QUESTIONS) {
+        // An empty or blank personal answer is rejected unless questions are being skipped, and then
+        // it is replaced with a placeholder.
+        if (input.Trim().Length < 1 && !DEBUG_SKIP_QUESTIONS) {
             //We have bad input, so do an animations.
             Audio_SoundEffects.clip = AC_error;
             Audio_SoundEffects.Play();
@@ -1378,7 +1400,7 @@ public class MessageDisplayController : MonoBehaviour
 
     public void EvaluateCustomResponse(String customResponse)
     {
-        if (customResponse.Length < 1)
+        if (customResponse.Trim().Length < 1)
         { //Debug override for not typing text
 
             if (DEBUG_SKIP_QUESTIONS)
@@ -1446,15 +1468,19 @@ public class MessageDisplayController : MonoBehaviour
 
         if (nodeType.Equals(DialoguerTextPhaseType.BranchedText) && currentHintIndex < (hintCompatibleNodeTexts.Length))
         {
-            // A choice with '~' ends the hints by taking branch 1. A choice with '*' advances the
-            // index, and a random rebuttal is also shown for this attempt.
+            // A choice with '~' ends the hints by taking branch 1, saved as "*No Response*" as when a
+            // timed input runs out. A choice with '*' advances the index, and a random rebuttal is
+            // also shown for this attempt.
             if (hintCompatibleNodeTexts[currentHintIndex].IndexOf("~") != -1)
             {// This is not a valid hint, move to next option (this is found in Chapter1)
 
                 Debug.Log("Turn off    10");
                 _MessageViewer.setCustomInputPromptDisplay(false, string.Empty);
                 _MessageViewer.setResponseDisplayButtonDisplay(false);
+                TimedInputDisplay.SetActive(false);
                 isAwaitingTypedInput = false;
+                isNPCCurrentlyBusy = false; //In case the hints ran out within a timed input
+                CatchUpConvo_SaveResponse("*No Response*");
                 Dialoguer.ContinueDialogue(1);
 
 
@@ -1489,6 +1515,11 @@ public class MessageDisplayController : MonoBehaviour
         willRequestTimeLimitInput = false;
         willNPCBeBusy = false;
         isAwaitingTypedInput = false;
+        // Messages still queued and a break or timed input still running belong to the chapter left.
+        npcMessages.Clear();
+        isNPCCurrentlyBusy = false;
+        NPCBusyDisplay.SetActive(false);
+        TimedInputDisplay.SetActive(false);
 
         // Every coroutine on this object stops first, so a display, intro or ending that is still
         // running cannot write into the newly selected chapter.

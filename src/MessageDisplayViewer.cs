@@ -6,7 +6,7 @@ public class MessageDisplayViewer : MonoBehaviour {
 	static int CHARS_PER_RESPONSE_LINE = 25;
 	static int LINES_OF_BUFFER = 2;
 	static int MESSAGE_PADDING = 10;
-	static int MESSAGE_DISP_Y = -MESSAGE_PADDING;
+	int MESSAGE_DISP_Y = -MESSAGE_PADDING;
 
 	void Start() {
 		Dialoguer.Initialize();
@@ -24,8 +24,8 @@ public class MessageDisplayViewer : MonoBehaviour {
 		msgDisp.rectTransform.sizeDelta = new Vector2 (msgDisp.rectTransform.rect.width, 20 + 15 * lines);
 		msgDisp.rectTransform.localPosition = new Vector2 (msgDisp.rectTransform.localPosition.x, MESSAGE_DISP_Y);
 
-		// MESSAGE_DISP_Y is static, so every instance shares one stacking cursor, and nothing in
-		// this class resets it.
+		// MESSAGE_DISP_Y belongs to this viewer, so each viewer, and each load of the scene, stacks
+		// its bubbles from the top.
 		MESSAGE_DISP_Y -= (int) (msgDisp.rectTransform.rect.height + MESSAGE_PADDING);
 	}
 

@@ -11,51 +11,58 @@ public static class Translation{
         
         System.Data.IDbConnection sqLiteConnection = new Mono.Data.Sqlite.SqliteConnection(connectionString); 
         sqLiteConnection.Open(); //Open connection to the database.
-        System.Data.IDbCommand sqLiteCommand;
+        System.Data.IDbCommand sqLiteCommand = null;
         string key = "0-1:-1";
         string val = "Milk";
         // Bounds are inclusive: dialoguer 0 to dialoguerIDToSave, node 0 to the stored highest
         // index, response -1 to 6.
-        for (int i = 0; i <= dialoguerIDToSave; i++) {
-            for (int x = 0; x <= PlayerPrefs.GetInt ("HighestIndexOfDialoguerID:" + i, 0); x++) {
-                for (int y = -1; y <= 6; y++) {
-                    sqLiteCommand = sqLiteConnection.CreateCommand();
-                    // Key format must match SaveTranslation and GetTranslation exactly, e.g.
-                    // dialogue 2, node 5, response -1 gives "2-5:-1".
-                    key = i + "-" + x+":"+y;
-                    val = PlayerPrefs.GetString (key, "NULL");
-                    if (val.Equals ("NULL")) {
-                        // Response -1 is expected for every node, so its absence is logged and the
-                        // literal "NULL" is still inserted as a placeholder row.
-                        if (y == -1) {
-                            val = "NULL";
-                            Debug.LogWarning ("Missing data for: " + key);
-                            Debug.LogWarning ("Missing data for: " + key);
-                        } else {
-                            continue;       //Skip saving data not required for all responses.
+        // The command in use and the connection are released even when an insert throws.
+        try {
+            for (int i = 0; i <= dialoguerIDToSave; i++) {
+                for (int x = 0; x <= PlayerPrefs.GetInt ("HighestIndexOfDialoguerID:" + i, 0); x++) {
+                    for (int y = -1; y <= 6; y++) {
+                        sqLiteCommand = sqLiteConnection.CreateCommand();
+                        // Key format must match SaveTranslation and GetTranslation exactly, e.g.
+                        // dialogue 2, node 5, response -1 gives "2-5:-1".
+                        key = i + "-" + x+":"+y;
+                        val = PlayerPrefs.GetString (key, "NULL");
+                        if (val.Equals ("NULL")) {
+                            // Response -1 is expected for every node, so its absence is logged and the
+                            // literal "NULL" is still inserted as a placeholder row.
+                            if (y == -1) {
+                                val = "NULL";
+                                Debug.LogWarning ("Missing data for: " + key);
+                                Debug.LogWarning ("Missing data for: " + key);
+                            } else {
+                                continue;       //Skip saving data not required for all responses.
+                            }
                         }
+                        // Values go in as parameters, so quotes or other SQL characters inside
+                        // dialogue text cannot break the statement.
+                        string sqlQuery = "INSERT INTO Translations (Value, English) VALUES " +
+                            "( @key , @value )";
+                        Debug.Log (sqlQuery);
+                        sqLiteCommand.CommandText = sqlQuery;
+                        System.Data.IDbDataParameter keyParameter = sqLiteCommand.CreateParameter();
+                        keyParameter.ParameterName = "@key";
+                        keyParameter.Value = key;
+                        sqLiteCommand.Parameters.Add(keyParameter);
+                        System.Data.IDbDataParameter valueParameter = sqLiteCommand.CreateParameter();
+                        valueParameter.ParameterName = "@value";
+                        valueParameter.Value = val;
+                        sqLiteCommand.Parameters.Add(valueParameter);
+                        sqLiteCommand.ExecuteNonQuery();
+                        sqLiteCommand.Dispose();
+                        sqLiteCommand = null;
                     }
-                    // Values go in as parameters, so quotes or other SQL characters inside
-                    // dialogue text cannot break the statement.
-                    string sqlQuery = "INSERT INTO Translations (Value, English) VALUES " +
-                        "( @key , @value )";
-                    Debug.Log (sqlQuery);
-                    sqLiteCommand.CommandText = sqlQuery;
-                    System.Data.IDbDataParameter keyParameter = sqLiteCommand.CreateParameter();
-                    keyParameter.ParameterName = "@key";
-                    keyParameter.Value = key;
-                    sqLiteCommand.Parameters.Add(keyParameter);
-                    System.Data.IDbDataParameter valueParameter = sqLiteCommand.CreateParameter();
-                    valueParameter.ParameterName = "@value";
-                    valueParameter.Value = val;
-                    sqLiteCommand.Parameters.Add(valueParameter);
-                    sqLiteCommand.ExecuteNonQuery();
-                    sqLiteCommand.Dispose();
-                    sqLiteCommand = null;
                 }
             }
+        } finally {
+            if (sqLiteCommand != null) {
+                sqLiteCommand.Dispose();
+            }
+            sqLiteConnection.Close(); 
         }
-        sqLiteConnection.Close(); 
         sqLiteConnection = null;
     }
     public static void SaveTranslation(int dialoguerID, int nodeID, int responseNumber, string text){

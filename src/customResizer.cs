@@ -14,5 +14,6 @@ public class customResizer : MonoBehaviour {
 		// Runs every frame. The computed height is twenty times myText's rect height.
 		Rect rec = GetComponent<RectTransform>().rect;
 		rec.Set(GetComponent<RectTransform>().rect.x, GetComponent<RectTransform>().rect.y, GetComponent<RectTransform>().rect.width, myText.rectTransform.rect.height * 20);
+		GetComponent<RectTransform>().sizeDelta = new Vector2(rec.width, rec.height);
 	}
 }

@@ -5,9 +5,8 @@ public class toggleScreenDisplays : MonoBehaviour {
 	public GameObject B;
 
 	private void toggleDisplays() {
-		// Each object flips by activeInHierarchy, so one hidden only by an inactive parent gets
-		// set active.
-		A.SetActive (!A.activeInHierarchy);
-		B.SetActive(!B.activeInHierarchy);
+		// Each object flips its own active state, whatever its parent's.
+		A.SetActive (!A.activeSelf);
+		B.SetActive(!B.activeSelf);
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -30,7 +32,8 @@ public class ChatTests : PlayTest {
 		LaunchToQuiz();
 		Animator shake = scene.customInput.GetComponent<Animator>();
 		Type("");
-		Assert.Single(shake.triggers);
+		Type("   ");
+		Assert.Equal(2, shake.triggers.Count);
 		Assert.Equal("NPC: Quick quiz: which city has the Eiffel Tower?", shown[shown.Count - 1]);
 		Type("London");
 		Assert.Equal(new[] { "You: London", "NPC: Hint: it's in France." }, shown.GetRange(shown.Count - 2, 2));
@@ -40,9 +43,14 @@ public class ChatTests : PlayTest {
 		Assert.Equal("NPC: It starts with a P.", shown[shown.Count - 1]);
 		Type("Madrid");
 		Run(2);
-		Assert.Equal(5, shake.triggers.Count);
+		Assert.Equal(6, shake.triggers.Count);
 		Assert.Contains("NPC: It was Paris! Anyway, back in a minute.", shown);
-		Assert.Equal(string.Empty, PlayerPrefs.GetString("0-28"));
+		Assert.Equal("*No Response*", PlayerPrefs.GetString("0-28"));
+
+		Load();
+		Run(3);
+		Assert.Equal("NPC: It was Paris! Anyway, back in a minute.", shown[shown.Count - 1]);
+		Assert.True(scene.npcBusyDisplay.activeSelf);
 	}
 
 	[Fact]
@@ -50,6 +58,7 @@ public class ChatTests : PlayTest {
 		LaunchToChapter0();
 		Choose("Sure");
 		Type("");
+		Type("   ");
 		Assert.Equal("NPC: Great, type it in.", shown[shown.Count - 1]);
 		Type("  Sam ");
 		Run(2);
@@ -75,6 +84,48 @@ public class ChatTests : PlayTest {
 		Assert.False(scene.timedInputDisplay.activeSelf);
 		Assert.Equal("*No Response*", PlayerPrefs.GetString("0-46"));
 		Assert.Contains("NPC: Too slow!", shown);
+
+		int before = shown.Count;
+		Load();
+		Run(3);
+		List<string> replayed = shown.GetRange(before, shown.Count - before);
+		Assert.Equal(new[] { "NPC: Speed round! What's 2 + 2?", "NPC: Too slow!", "NPC: Talk again tomorrow?" }, replayed.GetRange(replayed.Count - 3, 3));
+	}
+
+	[Fact]
+	public void ABreakRightAfterATimedAnswerThatRanOutIsKept() {
+		string folder = Directory.CreateTempSubdirectory().FullName;
+		Directory.CreateDirectory(Path.Combine(folder, "Resources"));
+		string chapters = File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "dialoguer_data.json"));
+		File.WriteAllText(Path.Combine(folder, "Resources", "dialoguer_data.json"), chapters.Replace("\"Too slow!\"", "\"Too slow!\\\\*1*\""));
+		Application.dataPath = folder;
+		LaunchToQuiz();
+		Type("paris");
+		Run(2);
+		WaitRunsOut();
+		Choose("Who are you?");
+		Run(2);
+		WaitRunsOut();
+		Assert.Equal("NPC: Too slow!", shown[shown.Count - 1]);
+		Assert.True(scene.npcBusyDisplay.activeSelf);
+	}
+
+	[Fact]
+	public void RunningOutOfHintsInATimedAnswerEndsItsTimerOnBranch1() {
+		LaunchToQuiz();
+		Type("paris");
+		Run(2);
+		WaitRunsOut();
+		Choose("Of course");
+		Run(2);
+		Type("5");
+		Type("5");
+		Run(2);
+		Assert.False(scene.timedInputDisplay.activeSelf);
+		Assert.Equal("*No Response*", PlayerPrefs.GetString("0-46"));
+		Click("Reply");
+		Run(1);
+		Assert.Equal(new[] { "Sure", "Can't wait" }, Choices());
 	}
 
 	[Fact]

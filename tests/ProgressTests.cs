@@ -100,6 +100,20 @@ public class ProgressTests : PlayTest {
 	}
 
 	[Fact]
+	public void PickingAChapterDuringABreakLeavesTheBreakBehind() {
+		LaunchToQuiz("DEBUG_UNLOCK_ALL_CHAPTERS");
+		Type("paris");
+		Run(2);
+		Assert.True(scene.npcBusyDisplay.activeSelf);
+		Click("Menu");
+		PickChapter("Chapter 2");
+		Assert.False(scene.npcBusyDisplay.activeSelf);
+		Click("Reply");
+		Run(1);
+		Assert.Equal(new[] { "Your humour", "Your taste in pizza" }, Choices());
+	}
+
+	[Fact]
 	public void ReplayingAChapterLowersNoUnlockAndClearsTheFinalChaptersAnswers() {
 		PlayerPrefs.SetInt("Levels_Unlocked", 3);
 		PlayerPrefs.SetString("3-0", "Friends");

@@ -90,6 +90,22 @@ public class ScreenPartsTests : PlayTest {
 	}
 
 	[Fact]
+	public void OlderLayoutPartsStackEachViewerFromTheTopAndResizeTheirRect() {
+		Load();
+		Image prefab = (Image)Field(scene.controller, "msgReceivedPrefab");
+		for (int viewer = 0; viewer < 2; viewer++) {
+			Image bubble = UnityEngine.Object.Instantiate(prefab);
+			new GameObject("Viewer").AddComponent<MessageDisplayViewer>().displayConversationText(bubble, "Hi");
+			Assert.Equal(-10, bubble.rectTransform.localPosition.y);
+		}
+		customResizer resizer = new GameObject("Resizer").AddComponent<customResizer>();
+		resizer.myText = new GameObject("Text").AddComponent<Text>();
+		resizer.myText.rectTransform.sizeDelta = new Vector2(100, 3);
+		Run(0.1f);
+		Assert.Equal(new Vector2(100, 60), resizer.GetComponent<RectTransform>().sizeDelta);
+	}
+
+	[Fact]
 	public void ScrollbarIsKeptWithinTheMessagesLaidOut() {
 		LaunchToQuiz();
 		float least = 1 - (-scene.viewer.getMessageY() / 5000 + 0.07f);
