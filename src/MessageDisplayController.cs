@@ -192,7 +192,7 @@ public class MessageDisplayController : MonoBehaviour
         Audio_BackgroundSounds = GetComponent<AudioSource>();
         Audio_BackgroundSounds.Play();
 
-        Audio_SoundEffects = (AudioSource)this.transform.GetChild(0).GetComponent<AudioSource>();
+        Audio_SoundEffects = this.transform.GetChild(0).GetComponent<AudioSource>();
 
         UpdateChapterSelection();
 
@@ -294,14 +294,14 @@ public class MessageDisplayController : MonoBehaviour
         }
         if (isReceived)
         {
-            msgReceivedClone = Instantiate(msgReceivedPrefab) as Image;
+            msgReceivedClone = Instantiate(msgReceivedPrefab);
             msgReceivedClone.transform.SetParent(messageDisplayPanel.transform, false);
             msgReceivedClone.color = _MessageViewer.messageRecievedColor;
             _MessageViewer.displayConversationText(msgReceivedClone, messageText);
         }
         else
         {
-            msgSentClone = Instantiate(msgSentPrefab) as Image;
+            msgSentClone = Instantiate(msgSentPrefab);
             msgSentClone.transform.SetParent(messageDisplayPanel.transform, false);
             msgSentClone.color = _MessageViewer.messageSentColor;
             _MessageViewer.displayConversationText(msgSentClone, messageText);
@@ -498,7 +498,7 @@ public class MessageDisplayController : MonoBehaviour
           
             Audio_BackgroundSounds.Pause();
             yield return new WaitForSeconds(1);
-            systemMsgClone = Instantiate(systemMsgPrefab) as Image;
+            systemMsgClone = Instantiate(systemMsgPrefab);
             systemMsgClone.transform.SetParent(messageDisplayPanel.transform, false);
             _MessageViewer.displayConversationText(systemMsgClone, "Message failed to send!");
             _MessageViewer.setResponseDisplayButtonDisplay(true);
@@ -652,7 +652,7 @@ public class MessageDisplayController : MonoBehaviour
         yield return new WaitForSeconds(secondsDelay);
         isLoading = false;
         _MessageViewer.setLoadingDisplay(false);
-        systemMsgClone = Instantiate(systemMsgPrefab) as Image;
+        systemMsgClone = Instantiate(systemMsgPrefab);
         systemMsgClone.transform.SetParent(messageDisplayPanel.transform, false);
         _MessageViewer.displayConversationText(systemMsgClone, systemText);
         StartCoroutine(CompleteTheIntroduction(++actionIndex));
@@ -790,7 +790,7 @@ public class MessageDisplayController : MonoBehaviour
         // with a Button, listed in chapter order.
         for (int i = 0; i <= INDEX_OF_FINAL_DIALOGUE; i++)
         {
-            Button curChapterButton = (Button)chapterSelection.transform.GetChild(i).GetComponent<Button>();
+            Button curChapterButton = chapterSelection.transform.GetChild(i).GetComponent<Button>();
 
             if (PlayerPrefs.GetInt("Levels_Unlocked", -1) >= i || (DEBUG_UNLOCK_ALL_CHAPTERS && !DEBUG_FORCE_FIRST_TIME_PLAYER))
             {
@@ -968,7 +968,7 @@ public class MessageDisplayController : MonoBehaviour
     private void AddPlayerResponse(string playerResponseChoice)
     {
 
-        msgResponseClone = Instantiate(msgResponsePrefab) as Button;
+        msgResponseClone = Instantiate(msgResponsePrefab);
         msgResponseClone.transform.SetParent(responseDisplayPanel.transform, false);
         playerResponses.Add(msgResponseClone);
         _MessageViewer.displayResponseChoice(msgResponseClone, playerResponseChoice);

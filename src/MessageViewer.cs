@@ -88,7 +88,7 @@ public class MessageViewer : MonoBehaviour {
 
 	public void displayConversationText(Image msgDisp, string text) {
 		Transform t = msgDisp.transform.FindChild("Text");
-		Text textObject = t.gameObject.GetComponent<Text>() as Text;
+		Text textObject = t.gameObject.GetComponent<Text>();
 		textObject.text = text;
 
 
@@ -128,7 +128,7 @@ public class MessageViewer : MonoBehaviour {
 	
 		msgDisp.rectTransform.localPosition = new Vector2 (msgDisp.rectTransform.localPosition.x, messageDisplayY);
 	
-		Text nestedText = msgDisp.transform.GetComponentInChildren<Text>() as Text;
+		Text nestedText = msgDisp.transform.GetComponentInChildren<Text>();
 		nestedText.rectTransform.sizeDelta = new Vector2 (msgDisp.rectTransform.rect.width / 1.5f,
 			(float)(M_normal * offsetT + M_normal * scale));
 
@@ -147,7 +147,7 @@ public class MessageViewer : MonoBehaviour {
 
 	public void displayResponseChoice(Button responseDisp, string text) {
 		Transform t = responseDisp.transform.FindChild("Text");
-		Text textObject = t.GetComponent<Text>() as Text;
+		Text textObject = t.GetComponent<Text>();
 		textObject.text = text;
 
 		int N_normal = 2;

@@ -9,7 +9,7 @@ public class reportPlayerResponse : MonoBehaviour {
 		// child "Text" label is sent as the choice.
 		_MessageController = (MessageDisplayController) GameObject.Find ("GUI_Display").GetComponent("MessageDisplayController");
 
-		Text textObject = transform.FindChild("Text").GetComponent<Text>() as Text;
+		Text textObject = transform.FindChild("Text").GetComponent<Text>();
 		_MessageController.playerResponseSelected (textObject.text);
 	}
 }
