@@ -479,8 +479,7 @@ public class MessageDisplayController : MonoBehaviour
     {
         for (int i = playerResponses.Count - 1; i >= 0; i--)
         {
-            Button remove = playerResponses[i];
-            Destroy(remove.gameObject);
+            Destroy(playerResponses[i].gameObject);
             playerResponses.RemoveAt(i);
         }
         _MessageViewer.resetResponseDisplay();
@@ -1086,8 +1085,7 @@ public class MessageDisplayController : MonoBehaviour
             Debug.LogError("Custom personal input reference is missing a < or > or both (" + dialogguerText + ")");
         }
 
-        dialogguerText = dialogguerText.Substring(indexOfBegin + 1, indexOfEnd - indexOfBegin - 1);
-        return dialogguerText;
+        return dialogguerText.Substring(indexOfBegin + 1, indexOfEnd - indexOfBegin - 1);
     }
 
     /// <summary>
@@ -1145,8 +1143,7 @@ public class MessageDisplayController : MonoBehaviour
         int parsedIntDelay = Int32.Parse(timeToWait);
 
 
-        TimeSpan NPC_Delay = new TimeSpan(0, parsedIntDelay, 0);
-        return NPC_Delay;
+        return new TimeSpan(0, parsedIntDelay, 0);
     }
 
     private void BeginTimeLimitInput(TimeSpan timeLimit)
@@ -1335,8 +1332,7 @@ public class MessageDisplayController : MonoBehaviour
 
         for (int j = playerResponses.Count - 1; j >= 0; j--)
         {
-            Button remove = playerResponses[j];
-            Destroy(remove.gameObject);
+            Destroy(playerResponses[j].gameObject);
             playerResponses.RemoveAt(j);
         }
         _MessageViewer.setResponseDisplayButtonDisplay(false);

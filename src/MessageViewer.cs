@@ -87,8 +87,7 @@ public class MessageViewer : MonoBehaviour {
 	}
 
 	public void displayConversationText(Image msgDisp, string text) {
-		Transform t = msgDisp.transform.FindChild("Text");
-		Text textObject = t.gameObject.GetComponent<Text>();
+		Text textObject = msgDisp.transform.FindChild("Text").GetComponent<Text>();
 		textObject.text = text;
 
 

@@ -30,7 +30,6 @@ public static class Translation{
                             // Response -1 is expected for every node, so its absence is logged and the
                             // literal "NULL" is still inserted as a placeholder row.
                             if (y == -1) {
-                                val = "NULL";
                                 Debug.LogWarning ("Missing data for: " + key);
                                 Debug.LogWarning ("Missing data for: " + key);
                             } else {
