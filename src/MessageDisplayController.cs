@@ -422,7 +422,7 @@ public class MessageDisplayController : MonoBehaviour
 
         isCatchingConvoUp = false;
         // The saved settings are read back in the invariant culture, as SetTypingSpeed stores them.
-        typingSpeed = float.Parse(PlayerPrefs.GetString("TypingSpeed", "0.075"), CultureInfo.InvariantCulture);
+        typingSpeed = float.Parse(PlayerPrefs.GetString("TypingSpeed", DEFAULT_TYPING_SPEED.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
         Audio_BackgroundSounds.volume = float.Parse(PlayerPrefs.GetString("BG_Volume", "0.5"), CultureInfo.InvariantCulture);
         Audio_SoundEffects.volume = float.Parse(PlayerPrefs.GetString("SE_Volume", "0.5"), CultureInfo.InvariantCulture);
         
@@ -1563,7 +1563,7 @@ public class MessageDisplayController : MonoBehaviour
         yield return new WaitForSeconds(getTransitionDelay());
         // Index 0 is InGame, and that display is never turned off here, even when it is the one
         // fading out.
-        if (fadingOutIndex != 0)
+        if (fadingOutIndex != Displays.InGame.GetHashCode())
         {
             gameDisplays.ElementAt(fadingOutIndex).SetActive(false);
         }
