@@ -55,7 +55,7 @@ public class MessageDisplayController : MonoBehaviour
     private static int MAX_NUM_NODES = 174;
 
     private List<string> playerResponseChoices = new List<string>();
-    private DialoguerTextData currentDialogguerNodeData;
+    private DialoguerTextData currentDialoguerNodeData;
 
     AudioSource Audio_BackgroundSounds;
     AudioSource Audio_SoundEffects;
@@ -271,12 +271,12 @@ public class MessageDisplayController : MonoBehaviour
     {
         // Answers are keyed as "<dialogueID>-<nodeID>", for example "2-40". RefreshSavedConvos
         // clears the same keys, and catch-up reads them.
-        PlayerPrefs.SetString(currentDialogueID + "-" + currentDialogguerNodeData.nodeID, playerMessage);
-        Debug.Log("===============================> " + DebugNum + "    SAVING: (" + currentDialogueID + "-" + currentDialogguerNodeData.nodeID + ")            msg:" + playerMessage);
+        PlayerPrefs.SetString(currentDialogueID + "-" + currentDialoguerNodeData.nodeID, playerMessage);
+        Debug.Log("===============================> " + DebugNum + "    SAVING: (" + currentDialogueID + "-" + currentDialoguerNodeData.nodeID + ")            msg:" + playerMessage);
         DebugNum++;
         PlayerPrefs.Save();
 
-        Debug.Log(" You saved: " + PlayerPrefs.GetString(currentDialogueID + "-" + currentDialogguerNodeData.nodeID));
+        Debug.Log(" You saved: " + PlayerPrefs.GetString(currentDialogueID + "-" + currentDialoguerNodeData.nodeID));
     }
 
     private void DisplayMessage(Boolean isReceived, String messageText)
@@ -312,13 +312,13 @@ public class MessageDisplayController : MonoBehaviour
     {
         _MessageViewer.scrollToBottom();
 
-        Debug.Log("In auto for msg... (" + currentDialogueID + "-" + currentDialogguerNodeData.nodeID + ")     lastID:" + PlayerPrefs.GetInt("LastNodeID", -1));
+        Debug.Log("In auto for msg... (" + currentDialogueID + "-" + currentDialoguerNodeData.nodeID + ")     lastID:" + PlayerPrefs.GetInt("LastNodeID", -1));
 
         // Replay stops at the node that was live when play last ran, which
         // onDialogueTextPhaseHandler stores only outside of catch-up.
-        if (currentDialogguerNodeData.nodeID == PlayerPrefs.GetInt("LastNodeID", -1))
+        if (currentDialoguerNodeData.nodeID == PlayerPrefs.GetInt("LastNodeID", -1))
         {
-            Debug.Log("------------------------Last node reached, ending catchUp. = " + currentDialogguerNodeData.nodeID);
+            Debug.Log("------------------------Last node reached, ending catchUp. = " + currentDialoguerNodeData.nodeID);
             CatchUpConvo_End();
             return;
         }
@@ -336,22 +336,22 @@ public class MessageDisplayController : MonoBehaviour
 
         }
 
-        Debug.Log("LOOKING FOR:" + currentDialogueID + "-" + currentDialogguerNodeData.nodeID);
+        Debug.Log("LOOKING FOR:" + currentDialogueID + "-" + currentDialoguerNodeData.nodeID);
 
-        if (PlayerPrefs.HasKey(currentDialogueID + "-" + currentDialogguerNodeData.nodeID))
+        if (PlayerPrefs.HasKey(currentDialogueID + "-" + currentDialoguerNodeData.nodeID))
         {
             Debug.Log("FOUND");
             // Reaching the same node key twice in a row stops the replay, so the same saved answer
             // is not sent into Dialoguer again.
-            if (HACK_LAST_NODE_SEEN.Equals(currentDialogueID + "-" + currentDialogguerNodeData.nodeID))
+            if (HACK_LAST_NODE_SEEN.Equals(currentDialogueID + "-" + currentDialoguerNodeData.nodeID))
             {
-                Debug.LogError("We saw the same node twice: (" + currentDialogueID + "-" + currentDialogguerNodeData.nodeID + ")");
+                Debug.LogError("We saw the same node twice: (" + currentDialogueID + "-" + currentDialoguerNodeData.nodeID + ")");
                 return;
             }
-            HACK_LAST_NODE_SEEN = currentDialogueID + "-" + currentDialogguerNodeData.nodeID;
+            HACK_LAST_NODE_SEEN = currentDialogueID + "-" + currentDialoguerNodeData.nodeID;
 
-            String DataFound = PlayerPrefs.GetString(currentDialogueID + "-" + currentDialogguerNodeData.nodeID);
-            Debug.Log("Current responce for node: (" + currentDialogueID + "-" + currentDialogguerNodeData.nodeID + ")        =" + DataFound);
+            String DataFound = PlayerPrefs.GetString(currentDialogueID + "-" + currentDialoguerNodeData.nodeID);
+            Debug.Log("Current responce for node: (" + currentDialogueID + "-" + currentDialoguerNodeData.nodeID + ")        =" + DataFound);
             // A saved answer of blank or whitespace marks the end of recorded progress, which is
             // how RefreshSavedConvos clears entries.
             if (DataFound.Equals(null) || DataFound.Trim().Equals(String.Empty))
@@ -912,7 +912,7 @@ public class MessageDisplayController : MonoBehaviour
     /// <summary>
     /// Evaluates NPC Messages. These could contain any number of things including a delay, but also the actual messages.
     /// </summary>
-    /// <param name="data">Dialogguer's node data for the message.</param>
+    /// <param name="data">Dialoguer's node data for the message.</param>
     public void onDialogueTextPhaseHandler(DialoguerTextData data)
     {
         Debug.Log("REACHED NEW NODE: " + data.text);
@@ -923,7 +923,7 @@ public class MessageDisplayController : MonoBehaviour
         iShouldPrintNPCResponses = true;
         calculateNPCMessage(data.text);
 
-        currentDialogguerNodeData = data;
+        currentDialoguerNodeData = data;
 
         if (!isCatchingConvoUp)
         {
@@ -941,13 +941,13 @@ public class MessageDisplayController : MonoBehaviour
             Debug.LogError("We have been asked to display player responces however the player should be entering typed input.");
         }
 
-        DialoguerTextPhaseType nodeType = currentDialogguerNodeData.windowType;
+        DialoguerTextPhaseType nodeType = currentDialoguerNodeData.windowType;
 
         if (nodeType.Equals(DialoguerTextPhaseType.BranchedText))
         {
-            playerResponseChoices = new List<string>(currentDialogguerNodeData.choices);
+            playerResponseChoices = new List<string>(currentDialoguerNodeData.choices);
             _MessageViewer.setResponseDisplayButtonDisplay(true);
-            foreach (string choice in currentDialogguerNodeData.choices)
+            foreach (string choice in currentDialoguerNodeData.choices)
             {
                 AddPlayerResponse(choice);
             }
@@ -974,52 +974,52 @@ public class MessageDisplayController : MonoBehaviour
 
     }
 
-    private void calculateNPCMessage(String dialogguerText)
+    private void calculateNPCMessage(String dialoguerText)
     {
         //If the message is in the format of *xx* remove it from the list of messages, because its a delay
-        int indexOfNewLine = dialogguerText.IndexOf('\\');
+        int indexOfNewLine = dialoguerText.IndexOf('\\');
         if (indexOfNewLine == -1)
         {
 
-            int indexOfUserAsterick = dialogguerText.IndexOf('*');
-            int indexOfUserBracket = dialogguerText.IndexOf('[');
+            int indexOfUserAsterick = dialoguerText.IndexOf('*');
+            int indexOfUserBracket = dialoguerText.IndexOf('[');
             // The markers are checked in this order: '*' with '[' gives a timed typed answer, '*'
             // alone gives an NPC break, '[' alone gives a typed answer, and '<' gives a personal
             // field. Text with any of these markers is never queued as a message.
             if (indexOfUserAsterick != -1 && indexOfUserBracket != -1)
             {
-                PrepCustomInput(dialogguerText);
+                PrepCustomInput(dialoguerText);
 
-                NPC_Delay = CalculateNPCBusyTime(dialogguerText);
+                NPC_Delay = CalculateNPCBusyTime(dialoguerText);
                 willRequestTimeLimitInput = true;
                 customPersonalInputType = String.Empty;
                 currentHintIndex = 0;
             }
             else if (indexOfUserAsterick != -1)
             {
-                NPC_Delay = CalculateNPCBusyTime(dialogguerText);
+                NPC_Delay = CalculateNPCBusyTime(dialoguerText);
                 willNPCBeBusy = true;
             }
             else if (indexOfUserBracket != -1)
             {
-                PrepCustomInput(dialogguerText);
+                PrepCustomInput(dialoguerText);
                 customPersonalInputType = String.Empty;
                 willRequestCustomInput = true;
                 currentHintIndex = 0;
             }
-            else if (dialogguerText.IndexOf('<') != -1)
+            else if (dialoguerText.IndexOf('<') != -1)
             {
-                customPersonalInputType = PrepCustomPersonalInput(dialogguerText);
+                customPersonalInputType = PrepCustomPersonalInput(dialoguerText);
                 willRequestCustomInput = true;
             }
             else
             {
 
-                if (dialogguerText.IndexOf('{') != -1)
+                if (dialoguerText.IndexOf('{') != -1)
                 {
-                    dialogguerText = replaceCustomPersonalInputText(dialogguerText);
+                    dialoguerText = replaceCustomPersonalInputText(dialoguerText);
                 }
-                npcMessages.Add(dialogguerText);
+                npcMessages.Add(dialoguerText);
 
             }
             // This display call runs only in the last part of a split text, so all the queued
@@ -1029,13 +1029,13 @@ public class MessageDisplayController : MonoBehaviour
         }
         else
         {
-            string substr = dialogguerText.Substring(0, indexOfNewLine);
+            string substr = dialoguerText.Substring(0, indexOfNewLine);
             if (substr.IndexOf('{') != -1)
             {
                 substr = replaceCustomPersonalInputText(substr);
             }
             npcMessages.Add(substr);
-            calculateNPCMessage(dialogguerText.Substring(indexOfNewLine + 1));
+            calculateNPCMessage(dialoguerText.Substring(indexOfNewLine + 1));
 
         }
     }
@@ -1075,17 +1075,17 @@ public class MessageDisplayController : MonoBehaviour
         return newString;
     }
 
-    private string PrepCustomPersonalInput(string dialogguerText)
+    private string PrepCustomPersonalInput(string dialoguerText)
     {
-        int indexOfBegin = dialogguerText.IndexOf("<");
-        int indexOfEnd = dialogguerText.IndexOf(">");
+        int indexOfBegin = dialoguerText.IndexOf("<");
+        int indexOfEnd = dialoguerText.IndexOf(">");
 
         if (indexOfBegin == -1 || indexOfEnd == -1)
         {
-            Debug.LogError("Custom personal input reference is missing a < or > or both (" + dialogguerText + ")");
+            Debug.LogError("Custom personal input reference is missing a < or > or both (" + dialoguerText + ")");
         }
 
-        return dialogguerText.Substring(indexOfBegin + 1, indexOfEnd - indexOfBegin - 1);
+        return dialoguerText.Substring(indexOfBegin + 1, indexOfEnd - indexOfBegin - 1);
     }
 
     /// <summary>
@@ -1155,11 +1155,11 @@ public class MessageDisplayController : MonoBehaviour
         // During catch-up, a wait on any node other than the last one saved counts as already
         // over, so replay does not stop. Only the node where play last stopped gets back its saved
         // return time.
-        if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) != currentDialogguerNodeData.nodeID))
+        if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) != currentDialoguerNodeData.nodeID))
         {
             NPCReturnTime = DateTime.Now;
         }
-        else if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) == currentDialogguerNodeData.nodeID))
+        else if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) == currentDialoguerNodeData.nodeID))
         {
             NPCReturnTime = DateTime.FromBinary(Convert.ToInt64(PlayerPrefs.GetString("NPC_Return_Time")));
         }
@@ -1187,11 +1187,11 @@ public class MessageDisplayController : MonoBehaviour
 
         // This uses the same catch-up rule as BeginTimeLimitInput: an earlier break ends at once,
         // and the break on the last saved node resumes its stored time.
-        if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) != currentDialogguerNodeData.nodeID))
+        if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) != currentDialoguerNodeData.nodeID))
         {
             NPCReturnTime = DateTime.Now;
         }
-        else if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) == currentDialogguerNodeData.nodeID))
+        else if (isCatchingConvoUp && (PlayerPrefs.GetInt("LastNodeID", -1) == currentDialoguerNodeData.nodeID))
         {
             NPCReturnTime = DateTime.FromBinary(Convert.ToInt64(PlayerPrefs.GetString("NPC_Return_Time")));
         }
@@ -1220,7 +1220,7 @@ public class MessageDisplayController : MonoBehaviour
     IEnumerator displayNPCMessages()
     {
        
-        DialoguerTextPhaseType nodeType = currentDialogguerNodeData.windowType;
+        DialoguerTextPhaseType nodeType = currentDialoguerNodeData.windowType;
 
         // The loop drains npcMessages from the front so messages show in the order
         // calculateNPCMessage queued them; a message that arrives while this runs is picked up by
@@ -1277,7 +1277,7 @@ public class MessageDisplayController : MonoBehaviour
         {
             iShouldPrintNPCResponses = false;
             _MessageViewer.setResponseDisplayButtonDisplay(true);
-            nodeType = currentDialogguerNodeData.windowType;
+            nodeType = currentDialoguerNodeData.windowType;
             DisplayPlayerOptions();
         }
         // During catch-up, this point is where the next saved answer gets replayed. Text
@@ -1459,8 +1459,8 @@ public class MessageDisplayController : MonoBehaviour
     /// </summary>
     public void DisplayHint()
     {
-        DialoguerTextPhaseType nodeType = currentDialogguerNodeData.windowType;
-        string[] hintCompatibleNodeTexts = currentDialogguerNodeData.choices;
+        DialoguerTextPhaseType nodeType = currentDialoguerNodeData.windowType;
+        string[] hintCompatibleNodeTexts = currentDialoguerNodeData.choices;
 
         if (nodeType.Equals(DialoguerTextPhaseType.BranchedText) && currentHintIndex < (hintCompatibleNodeTexts.Length))
         {
